@@ -1,0 +1,6 @@
+public enum ContentSubscriptionState {
+	None,
+	ClientVerified,
+	ServerVerified,
+	Unsubscribed
+}

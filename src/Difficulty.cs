@@ -1,0 +1,5 @@
+public enum Difficulty {
+	One,
+	Two,
+	Three
+}

@@ -1,0 +1,5 @@
+using UnityEngine.UI;
+
+// A raycast target that draws nothing.
+public class Touchable : Graphic {
+}
