@@ -306,10 +306,10 @@ namespace UnityEngine {
 	}
 
 	public static class Time {
-		private static readonly Stopwatch theClock = Stopwatch.StartNew();
+		private static readonly DateTime theStart = Process.GetCurrentProcess().StartTime;
 
 		public static float unscaledTime {
-			get { return (float)theClock.Elapsed.TotalSeconds; }
+			get { return (float)(DateTime.Now - theStart).TotalSeconds; }
 		}
 	}
 
