@@ -433,7 +433,7 @@ namespace UnityEngine {
 		}
 
 		public void Call(string aMethod, params object[] aArgs) {
-			theType.GetMethod(aMethod).Invoke(theObject, Unwrap(aArgs));
+			Call<object>(aMethod, aArgs);
 		}
 
 		public T Call<T>(string aMethod, params object[] aArgs) {
