@@ -140,7 +140,7 @@ public class User : MonoBehaviour {
             if (data["playTickets"].IsString) {
                 thePlayTickets = JsonUtility.FromJson<Wallet>(data["playTickets"].Value);
             }
-            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)Enum.ToObject(typeof(Difficulty), data["lastDiff"].AsInt);
+            Singleton<Toolbox>.Shared.TempData.selectedDiff = (Difficulty)data["lastDiff"].AsInt;
             Singleton<Toolbox>.Shared.TempData.assistMode = data["assistMode"].AsBool;
             Singleton<Toolbox>.Shared.TempData.freeLevelPlayed = data["freeLevelPlayed"].AsBool;
         } else {
@@ -159,7 +159,7 @@ public class User : MonoBehaviour {
     /// </summary>
     /// <param name="responseCode">Apple code returned by Unity IAP</param>
     public void OnServerValidatedContentSubscription(int responseCode) {
-        theLastServerValidationTime = DateTime.Now;;
+        theLastServerValidationTime = DateTime.Now;
 
         if (responseCode == 0) {
             theContentSubState = ContentSubscriptionState.ServerVerified;
