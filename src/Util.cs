@@ -19,7 +19,7 @@ public class World : MonoBehaviour {
 
 public static class Util {
 	public static long GetNowTicksInSeconds() {
-		return DateTime.Now.Ticks / 10000000L;
+		return DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
 	}
 
     public static void ShowAlert(string aTitle, string aBody, string[] aButtonNames = null, UnityAction[] aButtonCallbacks = null, UnityAction aCloseCallback = null) {
@@ -149,7 +149,7 @@ public static class Util {
 
     public static string GetContentIdFromDate(int monthOffsetFromNow=0) {
         var now = DateTime.Now.AddMonths(monthOffsetFromNow);
-        return now.Year.ToString("D4") + string.Empty + now.Month.ToString("D2");
+        return now.Year.ToString("D4") + now.Month.ToString("D2");
     }
 
     public static int GetDaysLeftInCurrentMonth() {
