@@ -5,12 +5,11 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour {
 	private static T instance;
 
 	protected virtual void Awake() {
-		lock (Singleton<T>.lockObject) {
-			if (null == Singleton<T>.instance) {
-				Singleton<T>.instance = FindObjectOfType (typeof(T)) as T;
+		lock (lockObject) {
+			if (null == instance) {
+				instance = FindObjectOfType (typeof(T)) as T;
 				DontDestroyOnLoad (gameObject);
-				T shared = Shared;
-				shared.name = "(singleton) " + typeof(T);
+				Shared.name = "(singleton) " + typeof(T);
 			} else {
 				Destroy (gameObject);
 				gameObject.name = "Destroyed";
@@ -19,6 +18,6 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour {
 	}
 
 	public static T Shared {
-		get { return Singleton<T>.instance; }
+		get { return instance; }
 	}
 }
