@@ -29,10 +29,10 @@ public static class Extensions {
 			camera = GameObject.Find("UI Camera").GetComponent<Camera>();
 		}
 		RectTransform canvasRect = canvas.GetComponent<RectTransform>();
-		Vector3 viewportPosition = worldCamera.WorldToScreenPoint(anchor.transform.position);
-		Vector2 proportionalPosition = Vector2.zero;
-		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, (Vector2)viewportPosition, camera, out proportionalPosition);
-		return proportionalPosition;
+		Vector3 screenPosition = worldCamera.WorldToScreenPoint(anchor.transform.position);
+		Vector2 canvasPosition = Vector2.zero;
+		RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, screenPosition, camera, out canvasPosition);
+		return canvasPosition;
 	}
 
 	public static string Localized(this string str, params string[] args) {
