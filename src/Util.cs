@@ -50,8 +50,8 @@ public static class Util {
     }
 
     public static void ShowNote(string label, bool isPositive, float lifetime=2) {
-        var alert = UIManager.ShowNotification("UINotification/QuickNotePrefab", lifetime);
-        alert.gameObject.GetComponent<NotePopup>().Set(label, isPositive);
+        var note = UIManager.ShowNotification("UINotification/QuickNotePrefab", lifetime);
+        note.gameObject.GetComponent<NotePopup>().Set(label, isPositive);
     }
 
     public static void ShowStartupNote() {
@@ -77,8 +77,8 @@ public static class Util {
         Transform result = null;
         int currentSortingOrder = 0;
         foreach (var go in GameObject.FindGameObjectsWithTag("Notif")) {
-            var uiView = go.GetComponent<PlayMakerFSM>();
-            if (uiView != null) {
+            var fsm = go.GetComponent<PlayMakerFSM>();
+            if (fsm != null) {
                 foreach (Transform t in go.transform) {
                     var c = t.GetComponent<Canvas>();
                     if (c != null) {
