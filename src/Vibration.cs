@@ -26,10 +26,10 @@ public class Vibration : MonoBehaviour {
 
     private void Awake() {
         theEnabledFlag = PlayerPrefs.GetInt("SETTING_VIBRATION_ENABLED", 1) == 1;
-        using (var sp = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
-            var jo = sp.GetStatic<AndroidJavaObject>("currentActivity");
+        using (var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
+            var activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
             javaObject = new AndroidJavaObject("com.quarorix.game.vibration.Vibration");
-            javaObject.Call("setContext", jo);
+            javaObject.Call("setContext", activity);
         }
         SetEnabled(theEnabledFlag && IsSupported);
     }
