@@ -190,7 +190,6 @@ namespace UnityEngine {
 
 		public Transform parent {
 			get { return theParent; }
-			set { SetParent(value); }
 		}
 
 		public int childCount {
